@@ -1,0 +1,10 @@
+namespace PSDrTelemetryWatch
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            TelemetryWatch.Initiate();
+        } 
+    }
+}
