@@ -73,7 +73,7 @@ namespace PSDrTelemetryWatch
 
             int colonCount = portName.Remove(0,3).Count(x => x == ':');
 
-            if (colonCount == 5)
+            if (colonCount > 1)
             {
                 IPtype = "TCP_IPV6"; //e.g. IP_2001:db8:102:4057:7359:b98e:3049:be84
             }
