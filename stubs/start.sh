@@ -12,7 +12,7 @@ python3 -m http.server 80 --bind 127.0.0.2 --directory "$top/stubs/printer" >/de
 printer=$!
 python3 "$top/stubs/vendor_site.py" 8642 2>/dev/null &
 site=$!
-sleep 1
+sleep 2
 http_proxy=http://127.0.0.1:8642 no_proxy=127.0.0.2 mono "$exe"
 code=$?
 kill $printer $site

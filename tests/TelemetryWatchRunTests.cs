@@ -82,7 +82,7 @@ namespace PSDrTelemetryWatch.Tests
         {
             _printer = Process.Start("python3", $"-m http.server 80 --bind 127.0.0.2 --directory \"{Machine.Top}/stubs/printer\"");
             _site = Process.Start("python3", $"\"{Machine.Top}/stubs/vendor_site.py\" 8643");
-            System.Threading.Thread.Sleep(1000);
+            System.Threading.Thread.Sleep(2000);
             NoDevices.Start("http://127.0.0.1:8643");
             Offline.Start("http://127.0.0.1:8644");
             Telemetry.Start("http://127.0.0.1:8643");
