@@ -1,7 +1,7 @@
-// Stand-in for System.Printing, the Windows print spooler's API: one print queue per subkey of this
-// machine's Printers registry key.
+// Stand-in for System.Printing, the Windows print spooler's API: one print queue per printer that the
+// HPDiagnosticCoreLib stand-in finds in this machine's Printers registry key.
 using System.Collections.Generic;
-using Microsoft.Win32;
+using HPDiagnosticCoreLib;
 
 namespace System.Printing
 {
@@ -20,15 +20,10 @@ namespace System.Printing
     {
         public IEnumerable<PrintQueue> GetPrintQueues()
         {
-            using (RegistryKey printers = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Print\Printers"))
+            DeviceCollection printers = new HPDeviceEnumeratorClass().StartEnumeration();
+            for (int i = 1; i <= printers.Count; i++)
             {
-                foreach (string name in printers.GetSubKeyNames())
-                {
-                    using (RegistryKey printer = printers.OpenSubKey(name))
-                    {
-                        yield return new PrintQueue { Name = name, QueuePort = new PrintPort { Name = (string)printer.GetValue("Port") } };
-                    }
-                }
+                yield return new PrintQueue { Name = printers[i].FriendlyName, QueuePort = new PrintPort { Name = printers[i].Port } };
             }
         }
     }
