@@ -1,5 +1,6 @@
 // Stand-in for HP.PdsmqManaged, HP's telemetry client, and its server: once the user has opted in, each posted
-// event and data set is appended as one JSON line to telemetry.jsonl in Settings.LocalSettingsSubfolder.
+// event and data set is appended as one JSON line to telemetry.jsonl in Settings.LocalSettingsSubfolder,
+// in the background as a network post would be.
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
@@ -92,11 +93,13 @@ namespace HP.PdsmqManaged.Extra.Tracking
 
         private Task Write(object entry)
         {
-            if (_optedIn)
+            return Task.Run(() =>
             {
-                File.AppendAllText(Path.Combine(Core.Utils.Settings.LocalSettingsSubfolder, "telemetry.jsonl"), JsonConvert.SerializeObject(entry) + "\n");
-            }
-            return Task.CompletedTask;
+                if (_optedIn)
+                {
+                    File.AppendAllText(Path.Combine(Core.Utils.Settings.LocalSettingsSubfolder, "telemetry.jsonl"), JsonConvert.SerializeObject(entry) + "\n");
+                }
+            });
         }
     }
 }

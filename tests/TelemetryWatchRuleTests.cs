@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using HPDiagnosticCoreLib;
 using Microsoft.Win32;
 using Xunit;
 
@@ -32,6 +36,21 @@ namespace PSDrTelemetryWatch.Tests
             TelemetryWatch.UpdateRegistryDevice(new List<TelemetryData> { Machine.Device("hp officejet pro 8020", 15, 2) });
             Assert.Null(Registry.LocalMachine.OpenSubKey(@"SOFTWARE\HP\HPPSDR").GetValue("PrinterOfflineFixAppliedDevices"));
             Assert.Null(Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Schedule\TaskCache\Tree\HPPSDrTelemetryWatch"));
+        }
+
+        [Fact]
+        public void OlderSchemaPageStillGivesModelNumberAndFirmware()
+        {
+            string page = Machine.Temp();
+            Directory.CreateDirectory(Path.Combine(page, "DevMgmt"));
+            File.WriteAllText(Path.Combine(page, "DevMgmt", "ProductConfigDyn.xml"),
+                File.ReadAllText($"{Machine.Top}/stubs/printer/DevMgmt/ProductConfigDyn.xml").Replace("prdcfgdyn2:ProductConfigDyn", "prdcfgdyn:ProductConfigDyn"));
+            Process printer = Process.Start("python3", $"-m http.server 80 --bind 127.0.0.3 --directory \"{page}\"");
+            System.Threading.Thread.Sleep(2000);
+            HPDeviceEnumerator.AddDeviceData(new Device { IPAddress = "127.0.0.3" });
+            printer.Kill();
+            Assert.Equal(new[] { "HP OfficeJet Pro 8020 series", "1KR67A", "WBP2CN2045AR" },
+                new[] { "dev_modelname", "dev_productnumber", "dev_fwrev" }.Select(x => WebgenDataManager._ledmDict[x]));
         }
 
         [Fact]

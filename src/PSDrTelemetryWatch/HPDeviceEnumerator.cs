@@ -74,7 +74,7 @@ namespace PSDrTelemetryWatch
                     {
                         productName = prodInfoNode.InnerText;
                     }
-                    if (string.IsNullOrEmpty(productName))
+                    if (prodInfoNode == null || string.IsNullOrEmpty(productName))
                     {
                         prodInfoNode = tmpDoc.SelectSingleNode("/prdcfgdyn:ProductConfigDyn/prdcfgdyn:ProductInformation/dd:MakeAndModelBase", xmlNamespace);
                         if (prodInfoNode != null)
@@ -90,7 +90,7 @@ namespace PSDrTelemetryWatch
                     {
                         productName = prodInfoNode.InnerText;
                     }
-                    if (string.IsNullOrEmpty(productName))
+                    if (prodInfoNode == null || string.IsNullOrEmpty(productName))
                     {
                         prodInfoNode = tmpDoc.SelectSingleNode("/prdcfgdyn:ProductConfigDyn/prdcfgdyn:ProductInformation/dd:ProductNumber", xmlNamespace);
                         if (prodInfoNode != null)
@@ -105,7 +105,7 @@ namespace PSDrTelemetryWatch
                     {
                         productName = prodInfoNode.InnerText;
                     }
-                    if (string.IsNullOrEmpty(productName))
+                    if (prodInfoNode == null || string.IsNullOrEmpty(productName))
                     {
                         prodInfoNode = tmpDoc.SelectSingleNode("/prdcfgdyn:ProductConfigDyn/prdcfgdyn:ProductInformation/dd:Version/dd:Revision", xmlNamespace);
                         if (prodInfoNode != null)

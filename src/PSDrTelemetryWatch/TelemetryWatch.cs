@@ -73,7 +73,7 @@ namespace PSDrTelemetryWatch
                             HPDeviceEnumerator.AddDeviceData(device);
                         }
                         //post the device data to pepto
-                        WebgenDataManager.PostDataToPepto();
+                        WebgenDataManager.PostDataToPepto().Wait();
                         IsDeviceUpdated = true;
                         //clearing the array after posting the device
                         WebgenDataManager.ClearData();

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 
 namespace PSDrTelemetryWatch
 {
@@ -25,7 +26,7 @@ namespace PSDrTelemetryWatch
         public static Dictionary<string,string> strSurveyDict = new Dictionary<string, string>();
         public static Dictionary<string,string> _ledmDict = new Dictionary<string,string>();
 
-        public static async void PostDataToPepto()
+        public static async Task PostDataToPepto()
         {
             try
             {
