@@ -48,10 +48,6 @@ namespace HPDiagnosticCoreLib
         }
     }
 
-    public interface _IHPDeviceEnumeratorEvents_Event
-    {
-    }
-
     public interface IHPDeviceEnumerator
     {
         DeviceCollection StartEnumeration();

@@ -13,9 +13,8 @@ namespace PSDrTelemetryWatch
         private static IHardwareDiagnosticCore _hardwareDiagnose;
         public static DeviceCollection EnumerateHpPrinters()
         {
-            var deviceEnumerator = new HPDeviceEnumeratorClass() as IHPDeviceEnumerator;
+            var deviceEnumerator = new HPDeviceEnumeratorClass();
 
-            var events = deviceEnumerator as _IHPDeviceEnumeratorEvents_Event;
             try
             {
                 DeviceCollection = deviceEnumerator.StartEnumeration();
@@ -54,13 +53,13 @@ namespace PSDrTelemetryWatch
             {
             }
         }
-        private static void ParseProductInfo(string productconfigd)
+        private static void ParseProductInfo(string productConfigDyn)
         {
             try
             {
-                string productName = "unknown"; // to avoid validation errors
+                string productInfo = "unknown"; // to avoid validation errors
                 XmlDocument tmpDoc = new XmlDocument();
-                tmpDoc.LoadXml(productconfigd);
+                tmpDoc.LoadXml(productConfigDyn);
                 WebgenDataManager._ledmDict.Add("schema", "dev_detail_ledm/1.1.0");
                 WebgenDataManager._ledmDict.Add("dev_biid", "unknown");
                 XmlNamespaceManager xmlNamespace = new XmlNamespaceManager(tmpDoc.NameTable);
@@ -72,48 +71,48 @@ namespace PSDrTelemetryWatch
                     var prodInfoNode = tmpDoc.SelectSingleNode("/prdcfgdyn2:ProductConfigDyn/prdcfgdyn:ProductInformation/dd:MakeAndModelBase", xmlNamespace);
                     if (prodInfoNode != null)
                     {
-                        productName = prodInfoNode.InnerText;
+                        productInfo = prodInfoNode.InnerText;
                     }
-                    if (prodInfoNode == null || string.IsNullOrEmpty(productName))
+                    if (prodInfoNode == null || string.IsNullOrEmpty(productInfo))
                     {
                         prodInfoNode = tmpDoc.SelectSingleNode("/prdcfgdyn:ProductConfigDyn/prdcfgdyn:ProductInformation/dd:MakeAndModelBase", xmlNamespace);
                         if (prodInfoNode != null)
                         {
-                            productName = prodInfoNode.InnerText;
+                            productInfo = prodInfoNode.InnerText;
                         }
                     }
-                    WebgenDataManager._ledmDict.Add("dev_modelname", productName);
+                    WebgenDataManager._ledmDict.Add("dev_modelname", productInfo);
 
-                    productName = "unknown";
+                    productInfo = "unknown";
                     prodInfoNode = tmpDoc.SelectSingleNode("/prdcfgdyn2:ProductConfigDyn/prdcfgdyn:ProductInformation/dd:ProductNumber", xmlNamespace);
                     if (prodInfoNode != null)
                     {
-                        productName = prodInfoNode.InnerText;
+                        productInfo = prodInfoNode.InnerText;
                     }
-                    if (prodInfoNode == null || string.IsNullOrEmpty(productName))
+                    if (prodInfoNode == null || string.IsNullOrEmpty(productInfo))
                     {
                         prodInfoNode = tmpDoc.SelectSingleNode("/prdcfgdyn:ProductConfigDyn/prdcfgdyn:ProductInformation/dd:ProductNumber", xmlNamespace);
                         if (prodInfoNode != null)
                         {
-                            productName = prodInfoNode.InnerText;
+                            productInfo = prodInfoNode.InnerText;
                         }
                     }
-                    WebgenDataManager._ledmDict.Add("dev_productnumber", productName);
-                    productName = "unknown";
+                    WebgenDataManager._ledmDict.Add("dev_productnumber", productInfo);
+                    productInfo = "unknown";
                     prodInfoNode = tmpDoc.SelectSingleNode("/prdcfgdyn2:ProductConfigDyn/prdcfgdyn:ProductInformation/dd:Version/dd:Revision", xmlNamespace);
                     if (prodInfoNode != null)
                     {
-                        productName = prodInfoNode.InnerText;
+                        productInfo = prodInfoNode.InnerText;
                     }
-                    if (prodInfoNode == null || string.IsNullOrEmpty(productName))
+                    if (prodInfoNode == null || string.IsNullOrEmpty(productInfo))
                     {
                         prodInfoNode = tmpDoc.SelectSingleNode("/prdcfgdyn:ProductConfigDyn/prdcfgdyn:ProductInformation/dd:Version/dd:Revision", xmlNamespace);
                         if (prodInfoNode != null)
                         {
-                            productName = prodInfoNode.InnerText;
+                            productInfo = prodInfoNode.InnerText;
                         }
                     }
-                    WebgenDataManager._ledmDict.Add("dev_fwrev", productName);
+                    WebgenDataManager._ledmDict.Add("dev_fwrev", productInfo);
                 }
             }
             catch (Exception)
@@ -137,7 +136,7 @@ namespace PSDrTelemetryWatch
                         {
                             sb.Append(internalByte.ToString("X2"));
                         }
-                        hash = Convert.ToString(sb);
+                        hash = sb.ToString();
                     }
                 }
             }
