@@ -95,7 +95,7 @@ namespace PSDrTelemetryWatch
             printername = printername.Replace("DO NOT DELETE - Needed for", "");
             printername = printername.Replace("(NET)", "");
             printername = printername.Replace("(Network)", "");
-            printername = System.Text.RegularExpressions.Regex.Replace(printername, @"\(Copy [0-9]\)", string.Empty);
+            printername = Regex.Replace(printername, @"\(Copy [0-9]\)", string.Empty);
 
             return printername;
         }
@@ -116,11 +116,9 @@ namespace PSDrTelemetryWatch
 
             foreach (TelemetryData data in PatchAppliedDevices.Where(x => x.DeviceName.Contains(FriendlyName)))
             {
-                DateTime oDatetime = Convert.ToDateTime(data.LastUpdatedTime);
-
-                if (oDatetime != DateTime.MinValue)
+                if (data.LastUpdatedTime != DateTime.MinValue)
                 {
-                    if (oDatetime.AddDays(15).Date <= DateTime.Now.Date)
+                    if (data.LastUpdatedTime.AddDays(15).Date <= DateTime.Now.Date)
                     {
                         return true;
                     }
@@ -169,11 +167,9 @@ namespace PSDrTelemetryWatch
             //update the data of every due device to be stored in the registry
             foreach (TelemetryData data in PatchAppliedDevices)
             {
-                DateTime oDatetime = Convert.ToDateTime(data.LastUpdatedTime);
-
-                if (oDatetime != DateTime.MinValue)
+                if (data.LastUpdatedTime != DateTime.MinValue)
                 {
-                    if (oDatetime.AddDays(15).Date <= DateTime.Now.Date)
+                    if (data.LastUpdatedTime.AddDays(15).Date <= DateTime.Now.Date)
                     {
                         data.LastUpdatedTime = DateTime.Now.Date;
                         data.NoOfUpdates += 1;
