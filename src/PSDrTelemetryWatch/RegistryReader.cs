@@ -16,7 +16,7 @@ namespace PSDrTelemetryWatch
                 var keyValue = GetRegValue(Registry.LocalMachine, Constants.REGPATH_NAME, Constants.PSDr_TELEMETRY_PATCH_APPLIED_DEVICES);
                 if (keyValue != null)
                 {
-                    PatchAppliedDevices = JsonConvert.DeserializeObject<List<TelemetryData>>((string)GetRegValue(Registry.LocalMachine, Constants.REGPATH_NAME, Constants.PSDr_TELEMETRY_PATCH_APPLIED_DEVICES));
+                    PatchAppliedDevices = JsonConvert.DeserializeObject<List<TelemetryData>>((string)keyValue);
                 }
             }
             catch (Exception)
@@ -63,9 +63,8 @@ namespace PSDrTelemetryWatch
                     i_subkey.SetValue(keyname, value, RegVal);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string msg = ex.Message;
             }
         }
 
@@ -90,12 +89,12 @@ namespace PSDrTelemetryWatch
 
         public static int GetNoOfIconsForDeviceInRegistry(string friendlyName)
         {
-            RegistryKey rey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Print\Printers");
+            RegistryKey printersKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Print\Printers");
 
             int NoOfIcons = 0;
             string printername;
             string deviceNameOnly = GetNameOnlyFromPrinterName(friendlyName);
-            foreach (string name in rey.GetSubKeyNames())
+            foreach (string name in printersKey.GetSubKeyNames())
             {
                 printername = GetNameOnlyFromPrinterName(name);
                 if (printername.Contains(deviceNameOnly) || deviceNameOnly.Contains(printername))
