@@ -68,15 +68,13 @@ namespace Ini
             WIN32_FIND_DATA FindFileData = new WIN32_FIND_DATA();
 
             string folderToMatch = string.Format("C:\\ProgramData\\HP\\{0}\\NetworkDevices\\*.ini", modelName);
-            string folderMatching = string.Empty;
 
             IntPtr searchHandle = FindFirstFile(folderToMatch, ref FindFileData);
 
             if (searchHandle == INVALID_HANDLE_VALUE) // no files found
                 return false;
 
-            folderMatching = string.Format("C:\\ProgramData\\HP\\{0}\\NetworkDevices\\{1}", modelName, FindFileData.cFileName);
-            filePath = folderMatching;
+            filePath = string.Format("C:\\ProgramData\\HP\\{0}\\NetworkDevices\\{1}", modelName, FindFileData.cFileName);
 
             return true;
         }
